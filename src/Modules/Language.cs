@@ -23,5 +23,10 @@ namespace BernieMod.Modules
             LanguageAPI.Add("BERNIE_SURVIVOR_UNLOCKABLE_ACHIEVEMENTNAME", "Bernie: Survivor");
             LanguageAPI.Add("BERNIE_SURVIVOR_UNLOCKABLE_ACHIEVEMENTDESC", "Stayed Calm!? Oh well...");
         }
+
+        public static void Add(string token, string text)
+        {
+            LanguageAPI.Add(token, text);
+        }
     }
 }

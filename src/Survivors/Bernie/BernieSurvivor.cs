@@ -320,7 +320,7 @@ namespace BernieMod.Survivors.Bernie
 				skillName = "BernieOnceAgainAsking",
 				skillNameToken = BERNIE_PREFIX + "SPECIAL_ASK_NAME",
 				skillDescriptionToken = BERNIE_PREFIX + "SPECIAL_ASK_DESCRIPTION",
-				keywordTokens = new string[] { "KEYWORD_STUNNING" },
+				keywordTokens = new string[] { "KEYWORD_STUNNING", "KEYWORD_SOLIDARITY" },
 				skillIcon = assetBundle.LoadAsset<Sprite>("texSpecialIcon"),
 
 				activationState = new SerializableEntityStateType(typeof(OnceAgainAsking)),

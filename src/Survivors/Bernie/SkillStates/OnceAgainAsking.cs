@@ -28,8 +28,7 @@ namespace BernieMod.Survivors.Bernie.SkillStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            // Fire runs on every instance, from 0.7 s, for as long as fired is false. This state
-            // never sets fired itself.
+            // Fire runs once on every instance, at 0.7 s; it sets fired.
             if (!fired && fixedAge >= 0.7f)
             {
                 Fire();

@@ -1,6 +1,6 @@
 using BernieMod.Survivors.Bernie.Components;
 using BernieMod.Survivors.Bernie.SkillStates;
-using BernieAudioEngine;
+using static BernieMod.Survivors.Bernie.BernieAudioEngine;
 using EntityStates;
 using RoR2;
 using System.Linq;

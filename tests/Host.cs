@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Linq;
+using BernieMod;
+using RoR2;
+using RoR2.ContentManagement;
+using Stubs;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BernieMod.Tests
+{
+	/// <summary>
+	/// Starts the game once for all tests, as the example does: a config file with one value set,
+	/// a test tone among the sounds and the audio capture on, then the plugin DLL through the
+	/// BepInEx loader. Each test starts a new run with Bernie as the player.
+	/// </summary>
+	public static class Host
+	{
+		public static readonly string Capture = Path.Combine(AppContext.BaseDirectory, "capture.raw");
+		public const float Tone = 0.5f;
+
+		static Host()
+		{
+			var config = Path.Combine(BepInEx.Paths.ConfigPath, BerniePlugin.MODUID + ".cfg");
+			Directory.CreateDirectory(Path.GetDirectoryName(config));
+			File.WriteAllText(config, "[Audio]\nSFX volume = 0.5\n");
+			WriteWav(Path.Combine(AppContext.BaseDirectory, "Sounds", "test_tone.wav"), 1, 44100, Enumerable.Repeat((short)(Tone * 32768), 4410).ToArray());
+			File.Delete(Capture);
+			Environment.SetEnvironmentVariable("WINMM_CAPTURE", Capture);
+			Game.quiet = true;
+			Game.Boot(Path.Combine(AppContext.BaseDirectory, "BernieMod.dll"));
+		}
+
+		public static SurvivorDef Survivor => Game.Survivors.Single();
+		public static ContentPack Pack => ContentManager.allLoadedContentPacks.Single(p => p.identifier == BerniePlugin.MODUID);
+
+		/// <summary>A new run with Bernie at the origin, past his spawn state, never critting.</summary>
+		public static CharacterBody Start()
+		{
+			Game.StartRun();
+			var bernie = Game.SpawnPlayer(Survivor, Vector3.zero);
+			bernie.baseCrit = 0f;
+			bernie.RecalculateStats();
+			Engine.Run(0.6f);
+			Game.log.Clear();
+			return bernie;
+		}
+
+		public static CharacterBody Enemy(float x, float z, bool elite = false, bool boss = false, string master = "LemurianMaster")
+		{
+			var body = Game.Spawn(master, new Vector3(x, 0f, z), TeamIndex.Monster, elite, boss);
+			body.baseCrit = 0f;
+			body.RecalculateStats();
+			return body;
+		}
+
+		public static void Aim(CharacterBody body, Vector3 at) => body.inputBank.aimDirection = at - body.inputBank.aimOrigin;
+
+		public static string StateOn(CharacterBody body, string machine) =>
+			EntityStateMachine.FindByCustomName(body.gameObject, machine).state?.GetType().Name;
+
+		public static void WriteWav(string path, int channels, int rate, short[] samples, int bits = 16)
+		{
+			using var w = new BinaryWriter(File.Create(path));
+			int bytes = samples.Length * 2;
+			w.Write("RIFF".ToCharArray()); w.Write(36 + bytes); w.Write("WAVEfmt ".ToCharArray());
+			w.Write(16); w.Write((short)1); w.Write((short)channels); w.Write(rate); w.Write(rate * channels * 2);
+			w.Write((short)(channels * 2)); w.Write((short)bits);
+			w.Write("data".ToCharArray()); w.Write(bytes);
+			foreach (var s in samples) w.Write(s);
+		}
+	}
+}
