@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BernieMod;
 using RoR2;
 using RoR2.ContentManagement;
@@ -27,7 +28,9 @@ namespace BernieMod.Tests
 			var config = Path.Combine(BepInEx.Paths.ConfigPath, BerniePlugin.MODUID + ".cfg");
 			Directory.CreateDirectory(Path.GetDirectoryName(config));
 			File.WriteAllText(config, "[Audio]\nSFX volume = 0.5\n");
-			WriteWav(Path.Combine(AppContext.BaseDirectory, "Sounds", "test_tone.wav"), 1, 44100, Enumerable.Repeat((short)(Tone * 32768), 4410).ToArray());
+			var tone = Enumerable.Repeat((short)(Tone * 32768), 4410).ToArray();
+			foreach (var key in new[] { "test_tone", "vo_ask", "test_var_1", "test_var_2", "test_var_3" })
+				WriteWav(Path.Combine(AppContext.BaseDirectory, "Sounds", key + ".wav"), 1, 44100, tone);
 			File.Delete(Capture);
 			Environment.SetEnvironmentVariable("WINMM_CAPTURE", Capture);
 			Game.quiet = true;
@@ -42,7 +45,7 @@ namespace BernieMod.Tests
 		{
 			Game.StartRun();
 			var bernie = Game.SpawnPlayer(Survivor, Vector3.zero);
-			bernie.baseCrit = 0f;
+			bernie.baseCrit = bernie.baseRegen = 0f;
 			bernie.RecalculateStats();
 			Engine.Run(0.6f);
 			Game.log.Clear();
@@ -52,9 +55,41 @@ namespace BernieMod.Tests
 		public static CharacterBody Enemy(float x, float z, bool elite = false, bool boss = false, string master = "LemurianMaster")
 		{
 			var body = Game.Spawn(master, new Vector3(x, 0f, z), TeamIndex.Monster, elite, boss);
-			body.baseCrit = 0f;
+			body.baseCrit = body.baseRegen = 0f;
 			body.RecalculateStats();
 			return body;
+		}
+
+		public static CharacterBody Ally(float x, float z)
+		{
+			var body = Game.Spawn("CommandoMonsterMaster", new Vector3(x, 0f, z), TeamIndex.Player);
+			body.baseRegen = 0f;
+			body.RecalculateStats();
+			return body;
+		}
+		public static float Lost(CharacterBody body) => body.maxHealth - body.healthComponent.health;
+
+		/// <summary>Runs fixed steps until the machine leaves the state; returns the seconds it took.</summary>
+		public static float Until(CharacterBody body, string machine, string state)
+		{
+			float start = Time.time;
+			while (StateOn(body, machine) == state && Time.time - start < 10f) Engine.Frame();
+			return Time.time - start;
+		}
+
+		/// <summary>The loudest left and right samples the device plays in the next half second.</summary>
+		public static (float left, float right) Listen()
+		{
+			long from = new FileInfo(Capture).Length / 4 * 4;
+			Thread.Sleep(500);
+			var bytes = File.ReadAllBytes(Capture).Skip((int)from).ToArray();
+			float l = 0f, r = 0f;
+			for (int i = 0; i + 3 < bytes.Length; i += 4)
+			{
+				l = Math.Max(l, Math.Abs(BitConverter.ToInt16(bytes, i) / 32767f));
+				r = Math.Max(r, Math.Abs(BitConverter.ToInt16(bytes, i + 2) / 32767f));
+			}
+			return (l, r);
 		}
 
 		public static void Aim(CharacterBody body, Vector3 at) => body.inputBank.aimDirection = at - body.inputBank.aimOrigin;
