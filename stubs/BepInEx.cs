@@ -185,13 +185,15 @@ namespace BepInEx.Configuration
 				{
 					lines.Add("## " + e.Description?.Description);
 					lines.Add("# Setting type: " + e.BoxedValue.GetType().Name);
-					lines.Add("# Default value: " + Convert.ToString(e.DefaultValue, CultureInfo.InvariantCulture));
+					lines.Add("# Default value: " + Text(e.DefaultValue));
 					if (e.Description?.AcceptableValues != null) lines.Add(e.Description.AcceptableValues.ToDescriptionString());
-					lines.Add($"{e.Key} = {Convert.ToString(e.BoxedValue, CultureInfo.InvariantCulture)}");
+					lines.Add($"{e.Key} = {Text(e.BoxedValue)}");
 					lines.Add("");
 				}
 			}
 			File.WriteAllLines(ConfigFilePath, lines);
 		}
+
+		private static string Text(object value) => value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using BernieMod;
 using RoR2;
@@ -32,10 +33,14 @@ namespace BernieMod.Tests
 			foreach (var key in new[] { "test_tone", "vo_ask", "test_var_1", "test_var_2", "test_var_3" })
 				WriteWav(Path.Combine(AppContext.BaseDirectory, "Sounds", key + ".wav"), 1, 44100, tone);
 			File.Delete(Capture);
-			Environment.SetEnvironmentVariable("WINMM_CAPTURE", Capture);
+			setenv("WINMM_CAPTURE", Capture, 1);
 			Game.quiet = true;
 			Game.Boot(Path.Combine(AppContext.BaseDirectory, "BernieMod.dll"));
 		}
+
+		/// <summary>The device stand-in reads the native environment, which .NET's own setter leaves alone.</summary>
+		[DllImport("libc")]
+		private static extern int setenv(string name, string value, int overwrite);
 
 		public static SurvivorDef Survivor => Game.Survivors.Single();
 		public static ContentPack Pack => ContentManager.allLoadedContentPacks.Single(p => p.identifier == BerniePlugin.MODUID);
@@ -77,10 +82,12 @@ namespace BernieMod.Tests
 			return Time.time - start;
 		}
 
-		/// <summary>The loudest left and right samples the device plays in the next half second.</summary>
-		public static (float left, float right) Listen()
+		/// <summary>Once earlier sounds are over, the loudest left and right samples played in the half second after play.</summary>
+		public static (float left, float right) Listen(Action play)
 		{
+			Thread.Sleep(300);
 			long from = new FileInfo(Capture).Length / 4 * 4;
+			play();
 			Thread.Sleep(500);
 			var bytes = File.ReadAllBytes(Capture).Skip((int)from).ToArray();
 			float l = 0f, r = 0f;
