@@ -73,7 +73,6 @@ namespace RoR2
 		public Vector3 footPosition => transform.position;
 		public Vector3 corePosition => transform.position + Vector3.up;
 		public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
-		public string GetDisplayName() => Language.GetString(baseNameToken);
 
 		private readonly Dictionary<BuffDef, int> buffs = new Dictionary<BuffDef, int>();
 		public readonly List<(BuffDef buff, float timer)> timedBuffs = new List<(BuffDef, float)>();
@@ -239,7 +238,6 @@ namespace RoR2
 	{
 		public bool down, wasDown;
 		public bool justPressed => down && !wasDown;
-		public bool justReleased => !down && wasDown;
 		public void PushState(bool newState) { wasDown = down; down = newState; }
 	}
 
@@ -270,7 +268,6 @@ namespace RoR2
 	public class ModelLocator : MonoBehaviour
 	{
 		public Transform modelTransform;
-		public Transform modelBaseTransform;
 	}
 
 	public class CharacterModel : MonoBehaviour
@@ -281,7 +278,6 @@ namespace RoR2
 			public Renderer renderer;
 			public Material defaultMaterial;
 			public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
-			public bool ignoreOverlays;
 		}
 
 		public CharacterBody body;

@@ -174,7 +174,6 @@ namespace UnityEngine
 	}
 
 	public class SerializeField : Attribute { }
-	public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
 	public static class Application
 	{

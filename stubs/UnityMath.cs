@@ -37,7 +37,6 @@ namespace UnityEngine
 		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 		public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 		public static float Angle(Vector3 a, Vector3 b) =>
 			Mathf.Acos(Mathf.Clamp(Dot(a.normalized, b.normalized), -1f, 1f)) * Mathf.Rad2Deg;
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
@@ -97,22 +96,12 @@ namespace UnityEngine
 			float pitch = -Mathf.Asin(Mathf.Clamp(forward.y, -1f, 1f)) * Mathf.Rad2Deg;
 			return Euler(pitch, yaw, 0f);
 		}
-
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				var f = this * Vector3.forward;
-				return new Vector3(-Mathf.Asin(Mathf.Clamp(f.y, -1f, 1f)) * Mathf.Rad2Deg, Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0f);
-			}
-		}
 	}
 
 	public static class Mathf
 	{
 		public const float Deg2Rad = (float)(Math.PI / 180.0);
 		public const float Rad2Deg = (float)(180.0 / Math.PI);
-		public const float PI = (float)Math.PI;
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);
@@ -120,8 +109,6 @@ namespace UnityEngine
 		public static float Asin(float f) => (float)Math.Asin(f);
 		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
 		public static float Exp(float f) => (float)Math.Exp(f);
-		public static float Abs(float f) => Math.Abs(f);
-		public static float Min(float a, float b) => Math.Min(a, b);
 		public static float Max(float a, float b) => Math.Max(a, b);
 		public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
 		public static float Clamp01(float v) => Clamp(v, 0f, 1f);
@@ -153,7 +140,6 @@ namespace UnityEngine
 	{
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
-		public static Color white => new Color(1, 1, 1);
 	}
 
 	public struct Ray

@@ -23,10 +23,8 @@ namespace UnityEngine
 		private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 		public Shader shader;
 		public Material(Shader shader) { this.shader = shader; name = shader?.name; }
-		public Material(Material source) { shader = source.shader; name = source.name; properties = new Dictionary<string, object>(source.properties); }
 		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 		public void SetFloat(string property, float value) => properties[property] = value;
-		public float GetFloat(string property) => properties.TryGetValue(property, out var v) ? (float)v : 0f;
 		public void SetTexture(string property, Texture value) => properties[property] = value;
 		public Texture GetTexture(string property) => properties.TryGetValue(property, out var v) ? (Texture)v : null;
 	}
@@ -48,7 +46,6 @@ namespace UnityEngine
 		public Gradient colorGradient;
 		private readonly Vector3[] positions = new Vector3[2];
 		public void SetPosition(int index, Vector3 position) => positions[index] = position;
-		public Vector3 GetPosition(int index) => positions[index];
 	}
 
 	public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color c, float t) { color = c; time = t; } }
