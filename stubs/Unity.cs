@@ -305,8 +305,6 @@ namespace Stubs
 		/// </summary>
 		public static T Clone<T>(T original, Transform parent, bool asAsset, Action<GameObject> place = null) where T : Object
 		{
-			if (original is ScriptableObject || !(original is GameObject || original is Component))
-				return (T)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
 			var srcRoot = original as GameObject ?? ((Component)(Object)original).gameObject;
 			var map = new Dictionary<object, object>();
 			GameObject Copy(GameObject src, Transform into)
