@@ -302,9 +302,6 @@ namespace RoR2
 		public bool isBoss;
 		public TeamIndex teamIndex = TeamIndex.Monster;
 		public uint money;
-		private CharacterBody body;
-
-		public CharacterBody GetBody() => body;
 
 		public void GiveMoney(uint amount)
 		{
@@ -314,7 +311,7 @@ namespace RoR2
 
 		public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
 		{
-			body = Instantiate(bodyPrefab, position, rotation).GetComponent<CharacterBody>();
+			var body = Instantiate(bodyPrefab, position, rotation).GetComponent<CharacterBody>();
 			body.name = bodyPrefab.name;
 			body.master = this;
 			body.teamComponent.teamIndex = teamIndex;

@@ -273,7 +273,6 @@ namespace RoR2.Projectile
 		public GameObject ghostPrefab;
 		public string startSound;
 		public GameObject owner;
-		public float procCoefficient = 1f;
 
 		private void Start()
 		{
