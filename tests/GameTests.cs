@@ -30,6 +30,7 @@ namespace BernieMod.Tests
 			Assert.Equal("The Senator from the Cold Seats", Text(Host.Survivor.bodyPrefab.GetComponent<CharacterBody>().subtitleNameToken));
 			foreach (var token in new[] { "DESCRIPTION", "LORE", "OUTRO_FLAVOR", "OUTRO_FAILURE", "PASSIVE_NAME" })
 				Assert.NotEqual(token, Text("SYTEZO_BERNIE_" + token).Replace("SYTEZO_BERNIE_", ""));
+			Assert.Contains("Redistribute 30% of the damage", Text("SYTEZO_BERNIE_SECONDARY_TAX_DESCRIPTION"));
 			var ask = Host.Pack.skillDefs.Last();
 			Assert.Equal("I Am Once Again Asking", Text(ask.skillNameToken));
 			Assert.Contains("400% damage", Text(ask.skillDescriptionToken));

@@ -37,8 +37,8 @@ namespace BernieMod.Survivors.Bernie
 
 			Language.Add(prefix + "SECONDARY_TAX_NAME", "Tax the Rich");
 			// Interpolated floats use the current culture: {1.6f} becomes "1,6" where commas are
-			// decimal separators. {0.3f * 100f} renders as "30".
-			Language.Add(prefix + "SECONDARY_TAX_DESCRIPTION", $"Hold to drain a target for {Tokens.DamageValueText(3f)} per second. Deals <style=cIsDamage>{1.6f}x damage</style> to <style=cIsDamage>elites</style> and <style=cIsDamage>{1.3f}x</style> to <style=cIsDamage>bosses</style>. <style=cIsHealing>Redistribute {0.3f * 100f}% of the damage</style> as healing to you and nearby allies.");
+			// decimal separators. {0.3f * 100f:0} renders as "30"; unformatted it shows "30.000002".
+			Language.Add(prefix + "SECONDARY_TAX_DESCRIPTION", $"Hold to drain a target for {Tokens.DamageValueText(3f)} per second. Deals <style=cIsDamage>{1.6f}x damage</style> to <style=cIsDamage>elites</style> and <style=cIsDamage>{1.3f}x</style> to <style=cIsDamage>bosses</style>. <style=cIsHealing>Redistribute {0.3f * 100f:0}% of the damage</style> as healing to you and nearby allies.");
 
 			Language.Add(prefix + "UTILITY_BERN_NAME", "Feel the Bern");
 			Language.Add(prefix + "UTILITY_BERN_DESCRIPTION", "<style=cIsDamage>Stunning</style>. <style=cIsDamage>Ignite</style>. Fire the chair rockets and <style=cIsUtility>ram forward</style>, smashing enemies aside for " + Tokens.DamageValueText(5f) + " and skidding to a fiery stop for " + Tokens.DamageValueText(3f) + ". Leaves a burning trail.");
