@@ -33,7 +33,7 @@ namespace BernieMod.Tests
 			Assert.Contains("Redistribute 30% of the damage", Text("SYTEZO_BERNIE_SECONDARY_TAX_DESCRIPTION"));
 			var ask = Host.Pack.skillDefs.Last();
 			Assert.Equal("I Am Once Again Asking", Text(ask.skillNameToken));
-			Assert.Contains("400% damage", Text(ask.skillDescriptionToken));
+			Assert.Contains("take <style=cIsDamage>400% damage</style>, and", Text(ask.skillDescriptionToken));
 			Assert.StartsWith("<style=cKeywordName>Solidarity", Text(ask.keywordTokens[1]));
 		}
 
@@ -45,6 +45,10 @@ namespace BernieMod.Tests
 			var mono = BernieAudioEngine.LoadWav(path);
 			Assert.Equal(200, mono.Length);
 			Assert.All(mono, s => Assert.Equal(0.25f, s, 3));
+			var piped = File.ReadAllBytes(path);
+			BitConverter.GetBytes(uint.MaxValue).CopyTo(piped, 40);
+			File.WriteAllBytes(path, piped);
+			Assert.Equal(200, BernieAudioEngine.LoadWav(path).Length);
 			Host.WriteWav(path, 1, 44100, new short[10], bits: 8);
 			Assert.Throws<InvalidDataException>(() => BernieAudioEngine.LoadWav(path));
 		}

@@ -290,8 +290,8 @@ namespace BernieMod.Survivors.Bernie
                 {
                     dataPos = p + 8;
                     // Clamped so a truncated file whose data size is overstated is not read past
-                    // its end.
-                    dataLen = Math.Min(size, bytes.Length - dataPos);
+                    // its end. The size is unsigned: a streamed file's 0xFFFFFFFF reads to the end.
+                    dataLen = (int)Math.Min((uint)size, (uint)(bytes.Length - dataPos));
                     break;
                 }
                 // Chunks are padded to an even length, so an odd size skips one extra byte.

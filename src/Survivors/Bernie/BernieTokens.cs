@@ -45,7 +45,7 @@ namespace BernieMod.Survivors.Bernie
 
 			Language.Add(prefix + "SPECIAL_ASK_NAME", "I Am Once Again Asking");
 			// {8f} renders as "8". The numbers here are text only and are not read from any buff.
-			Language.Add(prefix + "SPECIAL_ASK_DESCRIPTION", $"<style=cIsDamage>Stunning</style>. Ask for support. Nearby enemies are stunned and take {Tokens.DamageValueText(4f)} damage, and each one <style=cIsUtility>donates gold</style>. Allies in range gain <style=cIsDamage>Solidarity</style>: +30% attack speed and +30 armor for {8f} seconds.");
+			Language.Add(prefix + "SPECIAL_ASK_DESCRIPTION", $"<style=cIsDamage>Stunning</style>. Ask for support. Nearby enemies are stunned and take {Tokens.DamageValueText(4f)}, and each one <style=cIsUtility>donates gold</style>. Allies in range gain <style=cIsDamage>Solidarity</style>: +30% attack speed and +30 armor for {8f} seconds.");
 		}
 	}
 }

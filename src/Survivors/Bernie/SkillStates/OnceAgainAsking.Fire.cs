@@ -11,7 +11,7 @@ namespace BernieMod.Survivors.Bernie.SkillStates
 
 		/// <summary>
 		/// The ask itself, once. Effects, sound and shake run on every instance; the stun, the 4×
-		/// damage and the donations on the authority; Solidarity on the server.
+		/// damage, the donations and Solidarity on the server, where TakeDamage and GiveMoney act.
 		/// </summary>
 		private void Fire()
 		{
@@ -21,7 +21,7 @@ namespace BernieMod.Survivors.Bernie.SkillStates
 			BernieSound.Play("sfx_ask", gameObject, false, 1f, false);
 			BernieAssets.Shake(origin, 1.5f, 0.4f, 40f);
 
-			if (isAuthority)
+			if (UnityEngine.Networking.NetworkServer.active)
 			{
 				SphereSearch search = new SphereSearch();
 				search.origin = origin;
