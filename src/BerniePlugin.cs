@@ -1,10 +1,5 @@
 using BepInEx;
-using R2API;
 using R2API.Utils;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.AddressableAssets;
-using RoR2;
 using BernieMod.Survivors.Bernie;
 using BernieMod.Modules;
 

@@ -163,11 +163,6 @@ namespace UnityEngine.Networking
 	}
 }
 
-namespace UnityEngine.Events
-{
-	public delegate void UnityAction();
-}
-
 namespace UnityEngine.Rendering
 {
 	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using UnityEngine;
-using static BernieMod.Modules.Config;
 
 namespace BernieMod.Survivors.Bernie
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RoR2;
-using BernieMod.Modules;
 using static BernieMod.Modules.Config;
 
 namespace BernieMod.Survivors.Bernie

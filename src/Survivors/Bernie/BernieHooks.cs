@@ -1,7 +1,5 @@
 using RoR2;
-using UnityEngine;
 using R2API;
-using BernieMod.Modules;
 using System.Collections.Generic;
 
 namespace BernieMod.Survivors.Bernie

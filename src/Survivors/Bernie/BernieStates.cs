@@ -1,4 +1,3 @@
-using BernieMod.Modules;
 using BernieMod.Survivors.Bernie.SkillStates;
 
 namespace BernieMod.Survivors.Bernie

@@ -1,16 +1,11 @@
-using BepInEx.Configuration;
 using BernieMod.Modules.Characters;
 using RoR2;
 using RoR2.Skills;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
-using R2API;
 using BernieMod.Modules;
 using EntityStates;
 using BernieMod.Survivors.Bernie.SkillStates;
-using BernieMod.Survivors.Bernie.Components;
 
 namespace BernieMod.Survivors.Bernie
 {

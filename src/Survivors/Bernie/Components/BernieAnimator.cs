@@ -1,4 +1,3 @@
-using BernieMod.Survivors.Bernie.Components;
 using RoR2;
 using UnityEngine;
 

@@ -1,7 +1,4 @@
 using EntityStates;
-using RoR2;
-using UnityEngine;
-using UnityEngine.Networking;
 using BernieMod.Survivors.Bernie.Components;
 
 namespace BernieMod.Survivors.Bernie.SkillStates

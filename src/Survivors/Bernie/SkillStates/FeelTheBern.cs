@@ -1,5 +1,4 @@
 using BernieMod.Survivors.Bernie.Components;
-using BernieMod.Survivors.Bernie.SkillStates;
 using EntityStates;
 using RoR2;
 using System.Collections.Generic;

@@ -1,8 +1,5 @@
 using BernieMod.Survivors.Bernie.Components;
-using BernieMod.Survivors.Bernie.SkillStates;
 using EntityStates;
-using RoR2;
-using UnityEngine;
 
 namespace BernieMod.Survivors.Bernie.SkillStates
 {

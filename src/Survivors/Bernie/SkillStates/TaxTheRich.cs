@@ -1,5 +1,4 @@
 using BernieMod.Survivors.Bernie.Components;
-using BernieMod.Survivors.Bernie.SkillStates;
 using static BernieMod.Survivors.Bernie.BernieAudioEngine;
 using EntityStates;
 using RoR2;
