@@ -121,12 +121,12 @@ namespace BernieMod.Modules
 		}
 
 		/// <summary>The body's main machine: hurt states (stuns) are set on it.</summary>
-		internal static EntityStateMachine AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initalStateType)
+		internal static EntityStateMachine AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
 		{
 			EntityStateMachine machine = bodyPrefab.AddComponent<EntityStateMachine>();
 			machine.customName = machineName;
 			machine.mainStateType = new SerializableEntityStateType(mainStateType);
-			machine.initialStateType = new SerializableEntityStateType(initalStateType);
+			machine.initialStateType = new SerializableEntityStateType(initialStateType);
 
 			SetStateOnHurt setStateOnHurt = bodyPrefab.GetComponent<SetStateOnHurt>();
 			if (setStateOnHurt) setStateOnHurt.targetStateMachine = machine;

@@ -28,7 +28,7 @@ namespace BernieMod.Survivors.Bernie.SkillStates
             base.OnEnter();
             if (BernieDevTools.enabledDev)
             {
-                Log.Info($"[skill] FeelTheBern enter auth={base.isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
+                Log.Info($"[skill] FeelTheBern enter auth={isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
             }
             // Near-zero move input (length at or under 0.1) falls back to the current facing.
             dir = inputBank.moveVector.sqrMagnitude > 0.01f ? inputBank.moveVector : characterDirection.forward;
@@ -37,9 +37,9 @@ namespace BernieMod.Survivors.Bernie.SkillStates
             dir.Normalize();
             characterDirection.forward = dir;
 
-            BernieAnimator bbody = BernieAnimator.Find(gameObject);
-            bbody?.SetBern(true);
-            bbody?.Hop();
+            BernieAnimator animator = BernieAnimator.Find(gameObject);
+            animator?.SetBern(true);
+            animator?.Hop();
             BernieSound.Play("sfx_bern", gameObject, false, 1f, false);
             gameObject.GetComponent<BernieVoiceComponent>()?.Say("vo_bern", true, 0f);
 

@@ -15,7 +15,7 @@ namespace BernieMod.Survivors.Bernie.SkillStates
             base.OnEnter();
             if (BernieDevTools.enabledDev)
             {
-                Log.Info($"[skill] MittenVolley enter auth={base.isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
+                Log.Info($"[skill] MittenVolley enter auth={isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
             }
             // Scales inversely with attack speed: 0.42 s at 1.0, 0.21 s at 2.0.
             duration = 0.42f / attackSpeedStat;

@@ -41,9 +41,9 @@ namespace BernieMod.Survivors.Bernie.SkillStates
 						continue;
 					}
 					// The donation is read before the hit: the further a target's death is
-					// earned, the more it is worth, so each gives `extra` gold per point of its
-					// full health.
-					uint gold = (uint)Mathf.Max(1f, hc.fullCombinedHealth * extra);
+					// earned, the more it is worth, so each gives `goldPerHealth` gold per point
+					// of its full health.
+					uint gold = (uint)Mathf.Max(1f, hc.fullCombinedHealth * goldPerHealth);
 					hc.TakeDamage(new DamageInfo
 					{
 						attacker = gameObject,

@@ -6,14 +6,14 @@ namespace BernieMod.Survivors.Bernie.SkillStates
     public partial class OnceAgainAsking : BaseSkillState
     {
         private bool fired;
-        private const float extra = 0.5f;
+        private const float goldPerHealth = 0.5f;
 
         public override void OnEnter()
         {
             base.OnEnter();
             if (BernieDevTools.enabledDev)
             {
-                Log.Info($"[skill] OnceAgainAsking enter auth={base.isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
+                Log.Info($"[skill] OnceAgainAsking enter auth={isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
             }
             StartAimMode(1.2f);
 

@@ -24,7 +24,7 @@ namespace BernieMod.Survivors.Bernie.SkillStates
             base.OnEnter();
             if (BernieDevTools.enabledDev)
             {
-                Log.Info($"[skill] TaxTheRich enter auth={base.isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
+                Log.Info($"[skill] TaxTheRich enter auth={isAuthority} server={UnityEngine.Networking.NetworkServer.active}");
             }
             StartAimMode(1f);
             muzzle = FindModelChild("MuzzleDish");
