@@ -318,7 +318,7 @@ namespace BernieMod.Survivors.Bernie
             }
             // For example, 22050 frames at 22050 Hz become 44100 frames. Each output sample
             // interpolates at steps of 22050/44100 = 0.5 input frames.
-            int outFrames = (int)(frames * 44100L / rate);
+            int outFrames = (int)((long)frames * SampleRate / rate);
             float[] resampled = new float[outFrames];
             double ratio = (double)rate / SampleRate;
             for (int i = 0; i < outFrames; i++)

@@ -28,24 +28,24 @@ namespace BernieMod.Survivors.Bernie
 				"\n\n< ! > I Am Once Again Asking turns a dangerous crowd into a funding drive. Use it when you're surrounded.</color>\n");
 
 			Language.Add(prefix + "PASSIVE_NAME", "Bundled Up");
-			// The "3" is fixed text and reads no cooldown value. The armor and freeze claims rely
-			// on bodyInfo and on SetStateOnHurt.canBeFrozen.
-			Language.Add(prefix + "PASSIVE_DESCRIPTION", $"Bernie dressed for the weather. He <style=cIsUtility>cannot be frozen or slowed</style> and has <style=cIsHealing>+20 armor</style>. His chair has <style=cIsUtility>bottom thrusters</style>: jump again in mid-air to rocket upward in a backflip (every {3f} seconds).");
+			// The cooldown is read from the thrusters. The armor and freeze claims rely on bodyInfo
+			// and on SetStateOnHurt.canBeFrozen.
+			Language.Add(prefix + "PASSIVE_DESCRIPTION", $"Bernie dressed for the weather. He <style=cIsUtility>cannot be frozen or slowed</style> and has <style=cIsHealing>+20 armor</style>. His chair has <style=cIsUtility>bottom thrusters</style>: jump again in mid-air to rocket upward in a backflip (every {Components.BernieThrusterComponent.cooldown} seconds).");
 
 			Language.Add(prefix + "PRIMARY_MITTEN_NAME", "Mitten Volley");
 			Language.Add(prefix + "PRIMARY_MITTEN_DESCRIPTION", "Launch a hand-knit mitten in an arc that bursts for " + Tokens.DamageValueText(2.4f) + ".");
 
 			Language.Add(prefix + "SECONDARY_TAX_NAME", "Tax the Rich");
 			// Interpolated floats use the current culture: {1.6f} becomes "1,6" where commas are
-			// decimal separators. {0.3f * 100f:0} renders as "30"; unformatted it shows "30.000002".
-			Language.Add(prefix + "SECONDARY_TAX_DESCRIPTION", $"Hold to drain a target for {Tokens.DamageValueText(3f)} per second. Deals <style=cIsDamage>{1.6f}x damage</style> to <style=cIsDamage>elites</style> and <style=cIsDamage>{1.3f}x</style> to <style=cIsDamage>bosses</style>. <style=cIsHealing>Redistribute {0.3f * 100f:0}% of the damage</style> as healing to you and nearby allies.");
+			// decimal separators.
+			Language.Add(prefix + "SECONDARY_TAX_DESCRIPTION", $"Hold to drain a target for {Tokens.DamageValueText(3f)} per second. Deals <style=cIsDamage>{1.6f}x damage</style> to <style=cIsDamage>elites</style> and <style=cIsDamage>{1.3f}x</style> to <style=cIsDamage>bosses</style>. <style=cIsHealing>Redistribute 30% of the damage</style> as healing to you and nearby allies.");
 
 			Language.Add(prefix + "UTILITY_BERN_NAME", "Feel the Bern");
 			Language.Add(prefix + "UTILITY_BERN_DESCRIPTION", "<style=cIsDamage>Stunning</style>. <style=cIsDamage>Ignite</style>. Fire the chair rockets and <style=cIsUtility>ram forward</style>, smashing enemies aside for " + Tokens.DamageValueText(5f) + " and skidding to a fiery stop for " + Tokens.DamageValueText(3f) + ". Leaves a burning trail.");
 
 			Language.Add(prefix + "SPECIAL_ASK_NAME", "I Am Once Again Asking");
-			// {8f} renders as "8". The numbers here are text only and are not read from any buff.
-			Language.Add(prefix + "SPECIAL_ASK_DESCRIPTION", $"<style=cIsDamage>Stunning</style>. Ask for support. Nearby enemies are stunned and take {Tokens.DamageValueText(4f)}, and each one <style=cIsUtility>donates gold</style>. Allies in range gain <style=cIsDamage>Solidarity</style>: +30% attack speed and +30 armor for {8f} seconds.");
+			// The numbers here are text only and are not read from any buff.
+			Language.Add(prefix + "SPECIAL_ASK_DESCRIPTION", $"<style=cIsDamage>Stunning</style>. Ask for support. Nearby enemies are stunned and take {Tokens.DamageValueText(4f)}, and each one <style=cIsUtility>donates gold</style>. Allies in range gain <style=cIsDamage>Solidarity</style>: +30% attack speed and +30 armor for 8 seconds.");
 		}
 	}
 }

@@ -198,13 +198,13 @@ namespace BernieMod.Survivors.Bernie.SkillStates
         public override void OnExit()
         {
             BernieAnimator.Find(gameObject)?.SetBern(false);
-            // The trail is detached and stopped, then destroyed after 4 s. That matches
-            // pointLifetime, so points already laid keep burning out.
+            // The trail is detached and stopped, then destroyed once its pointLifetime (4 s) has
+            // passed, so points already laid keep burning out.
             if (trail)
             {
                 trail.transform.SetParent(null, true);
                 trail.active = false;
-                Object.Destroy(trail.gameObject, 4f);
+                Object.Destroy(trail.gameObject, trail.pointLifetime);
             }
             // The stop blast sits 1.5 units ahead of the feet: radius 9, 3× damage, force 1200.
             Vector3 impact = characterBody.footPosition + dir * 1.5f;
