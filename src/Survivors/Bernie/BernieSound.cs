@@ -10,7 +10,7 @@ namespace BernieMod.Survivors.Bernie
 {
 	public static class BernieSound
 	{
-		// Key = group name (e.g. "StatX1Shot"), value = resampled clip variants sharing that name.
+		// Key = group name (e.g. "sfx_mitten"), value = resampled clip variants sharing that name.
 		private static readonly Dictionary<string, float[][]> groups = new Dictionary<string, float[][]>();
 		/// <summary>
 		/// Index of the variant played last for each group, so the same clip is not picked twice in

@@ -217,14 +217,14 @@ namespace BernieMod.Survivors.Bernie.Components
             Quaternion bodyRotT = flip * Quaternion.Euler(bodyPitch, 0f, bodyRoll);
             body.rotation = transform.rotation * bodyRotT * bodyRot;
 
-            float target = 0f;
+            float targetYaw = 0f;
             float targetPitch = 0f;
             if (input)
             {
                 Vector3 aimLocal = transform.InverseTransformDirection(input.aimDirection);
                 // Head yaw follows aim within ±40°. Pitch is half the aim elevation within ±14°:
                 // aiming 30° up gives -15, clamped to -14.
-                target = Mathf.Clamp(Mathf.Atan2(aimLocal.x, aimLocal.z) * Mathf.Rad2Deg, -40f, 40f);
+                targetYaw = Mathf.Clamp(Mathf.Atan2(aimLocal.x, aimLocal.z) * Mathf.Rad2Deg, -40f, 40f);
                 targetPitch = Mathf.Clamp(-Mathf.Asin(Mathf.Clamp(aimLocal.y, -1f, 1f)) * Mathf.Rad2Deg * 0.5f, -14f, 14f);
             }
             fidgetTimer -= dt;
@@ -238,9 +238,9 @@ namespace BernieMod.Survivors.Bernie.Components
             // Display models fidget fully. In play, fidget fades out by 3.5 units/s and peaks at
             // 35%.
             float showIdle = isDisplay ? 1f : Mathf.Clamp01(1f - moving * 2f) * 0.35f;
-            target += fidgetYaw * showIdle;
+            targetYaw += fidgetYaw * showIdle;
             targetPitch += askWeight * -8f + Mathf.Sin(t * 0.7f) * 1.5f;
-            headYaw = Mathf.SmoothDamp(headYaw, target, ref headYawVel, 0.12f);
+            headYaw = Mathf.SmoothDamp(headYaw, targetYaw, ref headYawVel, 0.12f);
             headPitch = Mathf.SmoothDamp(headPitch, targetPitch, ref headPitchVel, 0.15f);
             if (head)
             {
