@@ -60,11 +60,8 @@ namespace BernieMod.Survivors.Bernie.SkillStates
 					}
 					BernieAssets.Fx(BernieAssets.coinEffect, hit.transform.position, 1f, true);
 				}
-			}
 
-			// Bernie is on his own team, so he gets Solidarity too.
-			if (UnityEngine.Networking.NetworkServer.active)
-			{
+				// Bernie is on his own team, so he gets Solidarity too.
 				foreach (TeamComponent member in TeamComponent.GetTeamMembers(GetTeam()))
 				{
 					CharacterBody ally = member ? member.body : null;
